@@ -211,9 +211,10 @@ public class UdpCommunication : MonoBehaviour
         // Close existing clients if they are open
         if (receiveClient != null)
         {
-            receiveClient.Close();
-            receiveClient.Dispose();
-            receiveClient = null;
+            UdpClient closingClient = receiveClient;
+            receiveClient = null; // before Close, so that ReceiveCallback sees the receiver stopped and opens no new one
+            closingClient.Close();
+            closingClient.Dispose();
         }
 
         if (sendClient != null)
