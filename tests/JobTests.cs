@@ -189,6 +189,7 @@ public class JobTests
             Assert.Contains("ObjectPosition: [50, 0]", play.Screen);
             // Moved out of the area, short of the despawn zone
             play.Send(rest, 90, 1, 1003);
+            play.Frames(1);
             Assert.Equal(new double[] { 0, 0, 0 }, play.Send(rest, 90, 1, 1004).Take(3));
         }
     }
