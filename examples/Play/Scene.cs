@@ -35,6 +35,8 @@ public class Scene : IDisposable
         udp.receivePortInputField = AddControl<InputField>("UdpReceivePort");
         udp.sendPortInputField = AddControl<InputField>("UdpSendPort");
         udp.enableCommunication = AddControl<Toggle>("UdpEnable");
+        // Locked while the link is on, as ToggleCommunication leaves them
+        udp.receivePortInputField.interactable = udp.sendPortInputField.interactable = false;
         tcp = communication.AddComponent<TcpServerExample>();
         tcp.receivePortInputField = AddControl<InputField>("TcpReceivePort");
         tcp.sendPortInputField = AddControl<InputField>("TcpSendPort");

@@ -144,10 +144,10 @@ namespace UnityEngine
         internal static void Reload() => values = null;
     }
 
+    // The keys the scene binds
     public enum KeyCode
     {
-        None, Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9
+        None, Alpha1, Alpha2, Keypad1, Keypad2
     }
 
     // Set by the host before a frame; what goes down lasts that frame only
