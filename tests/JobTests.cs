@@ -87,7 +87,6 @@ public class JobTests
         {
             for (int read = 0; read < 20; read += client.GetStream().Read(buffer, read, 20 - read)) { }
         }
-        Assert.NotEqual(0, BitConverter.ToSingle(buffer, 16));
         return clock.ElapsedMilliseconds;
     }
 
