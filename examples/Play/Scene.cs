@@ -45,8 +45,9 @@ public class Scene : IDisposable
 
         // The arm: each joint the child of the one before, the first turning about Y, the others about X
         GameObject robot = Place("Robot", cell, 0, 0, 0);
-        Set(robot.AddComponent<angle2UI>(), "serverExample", udp);
-        Set(robot.GetComponent<angle2UI>(), "textfield", AddControl<TMP_Text>("Angles"));
+        angle2UI angles = robot.AddComponent<angle2UI>();
+        Set(angles, "serverExample", udp);
+        Set(angles, "textfield", AddControl<TMP_Text>("Angles"));
         joints = new Transform[3];
         Transform parent = robot.transform;
         for (int i = 0; i < 3; i++)
