@@ -107,13 +107,14 @@ namespace UnityEngine
         internal static void Step()
         {
             List<Collider> colliders = ActiveColliders();
+            List<Rigidbody> bodies = colliders.Select(c => c.attachedRigidbody).ToList(); // none changes during the step
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < colliders.Count; i++)
             {
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
                     Collider a = colliders[i], b = colliders[j];
-                    Rigidbody bodyA = a.attachedRigidbody, bodyB = b.attachedRigidbody;
+                    Rigidbody bodyA = bodies[i], bodyB = bodies[j];
                     if (bodyA == null && bodyB == null || !a.bounds.Intersects(b.bounds))
                     {
                         continue;
