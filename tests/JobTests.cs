@@ -65,7 +65,21 @@ public class JobTests
                     Thread.Sleep(20);
                 }
                 Assert.Contains("TCP received: 1.5, 2, 3, 4, 5", play.Screen);
+
+                // A message may come in pieces
+                byte[] message = Floats(6, 7, 8, 9, 10);
+                writer.GetStream().Write(message, 0, 8);
+                Thread.Sleep(100);
+                writer.GetStream().Write(message, 8, 12);
+                for (int i = 0; i < 100 && !play.Screen.Contains("TCP received: 6, 7, 8, 9, 10"); i++)
+                {
+                    Thread.Sleep(20);
+                }
+                Assert.Contains("TCP received: 6, 7, 8, 9, 10", play.Screen);
             }
+            // The client left: its thread ends rather than reading nothing forever
+            Thread.Sleep(200);
+            Assert.Contains("Receive client disconnected.", play.Log);
 
             play.Do("toggle TcpEnable off", "type TcpSendPort 55011", "type TcpInterval 100");
             Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 55001));

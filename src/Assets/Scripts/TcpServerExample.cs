@@ -226,15 +226,24 @@ public class TcpServerExample : MonoBehaviour
         int numberOfFloats = 5; // sidepoints for conveyor, x for robot, z for robot, vacuum setting, unused
         int byteSize = 4; // 4 bytes per float
         byte[] buffer = new byte[numberOfFloats * byteSize];
+        int bytesRead = 0; // bytes of the current message read so far
 
         while (isRunning && receiveClient != null && receiveClient.Connected)
         {
             try
             {
-                int bytesRead = receiveStream.Read(buffer, 0, buffer.Length);
+                int read = receiveStream.Read(buffer, bytesRead, buffer.Length - bytesRead);
+
+                if (read == 0)
+                {
+                    break; // client disconnected
+                }
+
+                bytesRead += read;
 
                 if (bytesRead == buffer.Length)
                 {
+                    bytesRead = 0;
                     float[] floats = new float[numberOfFloats];
 
                     for (int i = 0; i < numberOfFloats; i++)
