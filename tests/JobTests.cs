@@ -60,10 +60,7 @@ public class JobTests
             {
                 Assert.InRange(ReadTenTimes(reader), 250, 2000);
                 writer.GetStream().Write(Floats(1.5f, 2, 3, 4, 5), 0, 20);
-                for (int i = 0; i < 100 && !play.Screen.Contains("TCP received: 1.5, 2, 3, 4, 5"); i++)
-                {
-                    Thread.Sleep(20);
-                }
+                WaitForScreen(play, "TCP received: 1.5, 2, 3, 4, 5");
                 Assert.Contains("TCP received: 1.5, 2, 3, 4, 5", play.Screen);
 
                 // A message may come in pieces
@@ -71,10 +68,7 @@ public class JobTests
                 writer.GetStream().Write(message, 0, 8);
                 Thread.Sleep(100);
                 writer.GetStream().Write(message, 8, 12);
-                for (int i = 0; i < 100 && !play.Screen.Contains("TCP received: 6, 7, 8, 9, 10"); i++)
-                {
-                    Thread.Sleep(20);
-                }
+                WaitForScreen(play, "TCP received: 6, 7, 8, 9, 10");
                 Assert.Contains("TCP received: 6, 7, 8, 9, 10", play.Screen);
             }
             // The client left: its thread ends rather than reading nothing forever
@@ -88,6 +82,15 @@ public class JobTests
             {
                 Assert.InRange(ReadTenTimes(reader), 850, 3000);
             }
+        }
+    }
+
+    // The receive thread sets the values; waits up to 2 s for the screen to show them
+    static void WaitForScreen(Play play, string text)
+    {
+        for (int i = 0; i < 100 && !play.Screen.Contains(text); i++)
+        {
+            Thread.Sleep(20);
         }
     }
 
