@@ -38,7 +38,7 @@ public class ObjectDetection : MonoBehaviour
         {
             data[0] = (Objects[0].transform.position.z - offset.z) * 100; // z axis
             data[1] = -(Objects[0].transform.position.x - offset.x) * 100; // x axis
-            data[2] = Mathf.Pow(Objects[0].transform.localScale.x*100 / 2, 2) * 3.1415927f; // searching area (A = r * r * pi)
+            data[2] = Mathf.Pow(Objects[0].transform.localScale.x*100 / 2, 2) * Mathf.PI; // searching area (A = r * r * pi)
         }
         else
         {
