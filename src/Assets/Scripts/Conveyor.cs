@@ -84,7 +84,7 @@ public class Conveyor : MonoBehaviour
     public void OnCollisionStay(Collision other)
     {
 
-        if (other.rigidbody != null && !other.rigidbody.isKinematic && beltMode == Conveyor.BeltForceMode.Push)
+        if (other.rigidbody != null && !other.rigidbody.isKinematic && beltMode == BeltForceMode.Push)
         {
 
             // Calculate the displacement of the belt
@@ -98,12 +98,12 @@ public class Conveyor : MonoBehaviour
     {
         switch (direction)
         {
-            case Conveyor.RelativeDirection.Up: return transform.up;
-            case Conveyor.RelativeDirection.Down: return -transform.up;
-            case Conveyor.RelativeDirection.Left: return -transform.right;
-            case Conveyor.RelativeDirection.Right: return transform.right;
-            case Conveyor.RelativeDirection.Forward: return transform.forward;
-            case Conveyor.RelativeDirection.Backward: return -transform.forward;
+            case RelativeDirection.Up: return transform.up;
+            case RelativeDirection.Down: return -transform.up;
+            case RelativeDirection.Left: return -transform.right;
+            case RelativeDirection.Right: return transform.right;
+            case RelativeDirection.Forward: return transform.forward;
+            case RelativeDirection.Backward: return -transform.forward;
         }
 
         return transform.forward; // default
