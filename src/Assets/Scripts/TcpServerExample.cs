@@ -287,7 +287,7 @@ public class TcpServerExample : MonoBehaviour
             {
                 try
                 {
-                    float timestamp = System.DateTime.Now.Millisecond; // get timestamp
+                    float timestamp = DateTime.Now.Millisecond; // get timestamp
                     UpdateSendingValues(timestamp, 4); // update timestamp in sending array
 
                     byte[] bufferToSend = new byte[numberOfFloats * byteSize];
