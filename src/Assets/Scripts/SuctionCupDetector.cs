@@ -51,9 +51,9 @@ public class SuctionCupDetector : MonoBehaviour
     {
         if (udpCommunication.receivedData.Length > 4)
         {
-            float isDraningVacuum_received = udpCommunication.receivedData[4];
+            float receivedVacuumSetting = udpCommunication.receivedData[4];
 
-            isDrawingVacuum = isDraningVacuum_received < 0.5f ? true : false;
+            isDrawingVacuum = receivedVacuumSetting < 0.5f ? true : false;
         }
 
         // If an object is attached, move it according to the suction cup's movement
