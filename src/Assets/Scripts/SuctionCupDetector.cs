@@ -53,7 +53,7 @@ public class SuctionCupDetector : MonoBehaviour
         {
             float receivedVacuumSetting = udpCommunication.receivedData[4];
 
-            isDrawingVacuum = receivedVacuumSetting < 0.5f ? true : false;
+            isDrawingVacuum = receivedVacuumSetting < 0.5f;
         }
 
         // If an object is attached, move it according to the suction cup's movement
