@@ -15,6 +15,6 @@ public class angle2UI : MonoBehaviour
     {
         Array.Copy(serverExample.receivedData, angles, 3);
 
-        textfield.text = $"[{Mathf.Round((angles[0] * 100)) / 100}, {Mathf.Round((angles[1] * 100)) / 100}, {Mathf.Round((angles[2] * 100)) / 100}]";
+        textfield.text = $"[{Mathf.Round(angles[0] * 100) / 100}, {Mathf.Round(angles[1] * 100) / 100}, {Mathf.Round(angles[2] * 100) / 100}]";
     }
 }
